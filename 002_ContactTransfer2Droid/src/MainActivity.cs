@@ -147,7 +147,7 @@ namespace ContactTransfer2.Droid
             // code, so subscribers can receive duplicates for a single request.
             for (int i = 0; i < permissions.Length; i++)
             {
-                MessagingCenter.Send(new PermissionMSG { Code = requestCode }, Constants.MSGS.PermissionMsg.ToString());
+                MessagingCenter.Send(new PermissionMSG { Code = requestCode }, Constants.MSGS.PermissionGranted.ToString());
             }
         }
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ContactTransfer2.Helpers.Constants;
+using static ContactTransfer2.Helpers.Constants;
 using ContactTransfer2.Translation;
 using Xamarin.Essentials;
 
@@ -25,6 +25,12 @@ namespace ContactTransfer2.Models
         public string Type { get; set; }
     }
 
+
+    public class EmailItem
+    {
+        public string Email { get; set; }
+        public string Type { get; set; }
+    }
 
     public class RawPhoneItem
     {

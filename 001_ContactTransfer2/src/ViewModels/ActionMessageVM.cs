@@ -1,6 +1,5 @@
 using ContactTransfer2.Helpers;
 using ContactTransfer2.Helpers.Utils;
-using ContactTransfer2.Models.NavigationMessages;
 using ContactTransfer2.Translation;
 using ContactTransfer2.ViewModels.Modals;
 using ContactTransfer2.Views;

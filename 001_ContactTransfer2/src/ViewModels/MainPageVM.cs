@@ -1,6 +1,5 @@
 using AsyncAwaitBestPractices.MVVM;
 using ContactTransfer2.DepServices;
-using ContactTransfer2.DepServices.Listeners;
 using ContactTransfer2.Helpers;
 using ContactTransfer2.Helpers.Utils;
 using ContactTransfer2.Models;

@@ -87,7 +87,7 @@ namespace ContactTransfer2.ViewModels
             mainVM._Page.MainNav.EnableNext(Photos.Count > 0);
             mainVM._Page.MainNav.EnableBack(true);
             _mainVM = mainVM;
-            _view.lblBtnSelect.Text = Statics.FileType == FileTypes.Photo ? AppRes.v1SELECTPHOTOS : AppRes.v1SELECTVIDEOS;
+            _view.lblBtnSelect.Text = Statics.FileType == Constants.FileType.Photo ? AppRes.v1SELECTPHOTOS : AppRes.v1SELECTVIDEOS;
 
             ViewName = "Pick Files";
             ViewMeta = "";

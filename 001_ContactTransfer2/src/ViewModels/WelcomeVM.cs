@@ -7,16 +7,12 @@ using Microsoft.AppCenter.Crashes;
 using static ContactTransfer2.Helpers.Constants;
 using ContactTransfer2.DepServices;
 using FFImageLoading.Forms;
-using ContactTransfer2.ViewModels.Components;
-using ContactTransfer2.ViewModels.Messages;
 using CVData.Contracts.Models.S3;
 using ContactTransfer2.Helpers;
 using ContactTransfer2.Models;
 using ContactTransfer2.Translation;
 using ContactTransfer2.Helpers.Utils;
-using ContactTransfer2.Models.Messages;
 using Microsoft.AppCenter.Analytics;
-using ContactTransfer2.Services;
 
 namespace ContactTransfer2.ViewModels
 {

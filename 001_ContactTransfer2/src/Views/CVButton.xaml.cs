@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using ContactTransfer2.Helpers.Utils;
-using ContactTransfer2.Resources;
 using FFImageLoading.Svg.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -10,7 +10,6 @@ using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using ContactTransfer2.Helpers.Extensions;
 using ContactTransfer2.DepServices;
-using ContactTransfer2.Models;
 using ContactTransfer2.ViewModels;
 using CVData.Contracts.Models.S3;
 using Humanizer;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using ContactTransfer2.Helpers.Constants;
+using static ContactTransfer2.Helpers.Constants;
 using ContactTransfer2.Translation;
 using ContactTransfer2.Views.Modals;
 using AsyncAwaitBestPractices.MVVM;

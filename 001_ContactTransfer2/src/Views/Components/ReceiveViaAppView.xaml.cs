@@ -1,6 +1,5 @@
 namespace ContactTransfer2.Views.Components
 {
-    using ContactTransfer2.Common.Enum;
     using ContactTransfer2.ViewModels;
     using Xamarin.Essentials;
     using Xamarin.Forms;

@@ -2,7 +2,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ContactTransfer2.Data;
 using ContactTransfer2.Translation;
 using ContactTransfer2.ViewModels;
 using Microsoft.AppCenter.Analytics;
