@@ -586,13 +586,19 @@ namespace Phone
                         return enabled;
                     }
                     // A label drawn on a button: the button in the same cell takes the tap.
-                    var under = visible.FirstOrDefault(x => x.Element is Button b && b.Parent == label.Parent
-                        && Grid.GetRow(b) == Grid.GetRow(label) && Grid.GetColumn(b) == Grid.GetColumn(label));
+                    var under = visible.FirstOrDefault(x => x.Element is Button b && b.Parent == label.Parent && Covers(b, label));
                     if (under.Element != null)
                         return under.Enabled && Click((Button)under.Element);
                 }
             }
             return false;
+        }
+
+        static bool Covers(BindableObject button, BindableObject label)
+        {
+            int row = Grid.GetRow(label), column = Grid.GetColumn(label);
+            return row >= Grid.GetRow(button) && row < Grid.GetRow(button) + Grid.GetRowSpan(button)
+                && column >= Grid.GetColumn(button) && column < Grid.GetColumn(button) + Grid.GetColumnSpan(button);
         }
 
         static bool Click(Button button)
