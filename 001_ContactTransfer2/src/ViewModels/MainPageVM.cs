@@ -304,7 +304,7 @@ namespace ContactTransfer2.ViewModels
                                 // prompt and is reported with the count.
                                 DependencyService.Get<IContactUtils>().SaveContacts(contacts.Select(x => x.Contact).ToList());
                                 await Application.Current.MainPage.DisplayAlert(AppRes.v1ReceiveContacts,
-                                                    AppRes.v1XXXContactswerereceived.Replace("XXX", contacts.Count.ToString()), AppRes.v1Ok);
+                                                    AppRes.v1XXXContactswerereceived.Replace("{0}", contacts.Count.ToString()), AppRes.v1Ok);
 
                                 var param = new Dictionary<string, string>
                                 {

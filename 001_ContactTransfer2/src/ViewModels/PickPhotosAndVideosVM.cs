@@ -93,8 +93,8 @@ namespace ContactTransfer2.ViewModels
             ViewMeta = "";
             StartTime = DateTime.Now;
             HelpTitle = AppRes.v6PickFiles;
-            // The help text differs by platform. XXX is replaced with the select button's label.
-            HelpMessage = (Device.RuntimePlatform == "iOS" ? AppRes.v6TaptheXXXbutton : AppRes.v6TaptheXXXbuttonthenchooseatool).Replace("XXX",_view.lblBtnSelect.Text);
+            // The help text differs by platform. {0} is replaced with the select button's label.
+            HelpMessage = (Device.RuntimePlatform == "iOS" ? AppRes.v6TaptheXXXbutton : AppRes.v6TaptheXXXbuttonthenchooseatool).Replace("{0}",_view.lblBtnSelect.Text);
         }
         public View CreateView()
         {

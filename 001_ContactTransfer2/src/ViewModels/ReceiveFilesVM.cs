@@ -112,7 +112,7 @@ namespace ContactTransfer2.ViewModels
                         return false;
                 });
                 // On finish the job is cleaned up and the saved ID is cleared before the done
-                // screen opens. Its title shows the received count in place of XXX.
+                // screen opens. Its title shows the received count in place of {0} and {1}.
                 MessagingCenter.Subscribe<S3JobData>(this, Constants.MSGS.ReceiveFinished.ToString(), async (sender) => {
                     Utilities.Log(string.Format("Clean Up Job: {0}",await CVDataClient.CleanupJob(BaseVM.Statics.CurrentJob.JobID.ToString())));
 
@@ -129,7 +129,7 @@ namespace ContactTransfer2.ViewModels
                             BackBtnEnabled = false
                         };
                         vm.NextViewVM = new HomeVM();
-                        vm.TitleText = AppRes.v1ReceivingXXXFilesFinished.Replace("XXX", BaseVM.Statics.NoOfFilesReceived.ToString());
+                        vm.TitleText = string.Format(AppRes.v1ReceivingXXXFilesFinished, BaseVM.Statics.NoOfFilesReceived, BaseVM.Statics.NoOfFilesReceived);
                         vm.MessageText = AppRes.v1PressNexttocontinue;
                         vm.TryRate = true;
                         vm.NextCondition = () => { return true; };

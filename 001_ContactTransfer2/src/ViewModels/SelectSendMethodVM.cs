@@ -30,8 +30,8 @@ namespace ContactTransfer2.ViewModels
             StartTime = DateTime.Now;
 
             HelpTitle = AppRes.v6SelectSendingMethod;
-            // The translated text marks its line breaks with [NL], which is turned into CRLF here.
-            HelpMessage = AppRes.v6YoucanSendContactsintwoways_NL.Replace("[NL]", "\r\n");
+            // The translated text marks its line breaks with NL, which is turned into CRLF here.
+            HelpMessage = AppRes.v6YoucanSendContactsintwoways_NL.Replace("NL", "\r\n");
 
         }
 

@@ -65,7 +65,7 @@ namespace ContactTransfer2.ViewModels
 			try
 			{
 				CVDataClient.SendEmailAsync(emailData);
-				await Utilities.ShowMessageAsync(AppRes.v5ContactsSenttoemail, AppRes.v5Success, AppRes.v1Ok);
+				await Utilities.ShowMessageAsync(string.Format(AppRes.v5ContactsSenttoemail, toSend.Count), AppRes.v5Success, AppRes.v1Ok);
 				Utilities.TryShowAds();
 			}
 			catch (Exception ex)

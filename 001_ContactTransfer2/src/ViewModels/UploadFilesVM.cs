@@ -273,7 +273,7 @@ namespace ContactTransfer2.ViewModels
                     vm.NextViewVM = new HomeVM();
                     // The count is taken before CleanUp clears CurrentJob; without a job, the
                     // local file list is counted instead.
-                    vm.TitleText = AppRes.v1SendingXXXFilesFinished.Replace("XXX", $"{BaseVM.Statics.CurrentJob?.Files.Count ?? BaseVM.Statics.Files.Count }");
+                    vm.TitleText = string.Format(AppRes.v1SendingXXXFilesFinished, BaseVM.Statics.CurrentJob?.Files.Count ?? BaseVM.Statics.Files.Count, BaseVM.Statics.NoOfFilesUploaded);
                     vm.MessageText = AppRes.v1PressNexttocontinue;
                     vm.TryRate = true;
                     vm.NextCondition = () => true;

@@ -50,7 +50,7 @@ namespace ContactTransfer2.ViewModels.Modals
             // number.
             _view.lblLimit1.Text = AppRes.v1Currentlylimitedtosending10contactspertransfer.Replace("10", $"{SettingsProvider.LimitContacts}");
             Utilities.Log(AppRes.v1Currentlylimitedtosending5filesandmaximum5MBfilethisupgradew);
-            _view.lblLimit2.Text = AppRes.v1Currentlylimitedtosending5filesandmaximum5MBfilethisupgradew.Replace("5", $"{SettingsProvider.LimitFilesNum}").Replace("6", $"{SettingsProvider.LimitFileSize}");         
+            _view.lblLimit2.Text = AppRes.v1Currentlylimitedtosending5filesandmaximum5MBfilethisupgradew.Replace("5 files", $"{SettingsProvider.LimitFilesNum} files").Replace("5 MB", $"{SettingsProvider.LimitFileSize} MB");         
 
         }
 
