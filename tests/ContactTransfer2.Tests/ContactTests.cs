@@ -81,7 +81,10 @@ namespace ContactTransfer2.Tests
             var address = Guid.NewGuid().ToString("N") + "@example.org";
             phone.Run("type txtEmail " + address, "tap SEND");
             phone.Shows("4 Contacts Sent to email");
+            // The app does not wait for the server, so the message may land just after the alert.
             var outbox = Environment.GetEnvironmentVariable("CVDATA_OUTBOX");
+            for (int i = 0; i < 100 && !(Directory.Exists(outbox) && Directory.GetFiles(outbox, "*" + address + "*").Any()); i++)
+                System.Threading.Thread.Sleep(100);
             var message = File.ReadAllText(Directory.GetFiles(outbox, "*" + address + "*").Single());
             Assert.Contains("--- Attachment: Contacts.vcf", message);
             Assert.Equal(4, Regex.Matches(message, "BEGIN:VCARD").Count);
