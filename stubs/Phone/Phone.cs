@@ -546,12 +546,12 @@ namespace Phone
         }
 
         /// <summary>
-        /// Waits until the screen shows the text.
+        /// Waits until the screen shows the text; Screen is then up to date.
         /// </summary>
         public bool WaitFor(string text, int seconds)
         {
             var until = DateTime.Now.AddSeconds(seconds);
-            while (!Invoke(() => Render()).Contains(text))
+            while (!Invoke(() => { Refresh(); return Screen; }).Contains(text))
             {
                 if (DateTime.Now > until)
                     return false;
