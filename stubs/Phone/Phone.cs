@@ -461,8 +461,8 @@ namespace Phone
         static Dictionary<Element, string> Names(Element root)
         {
             var names = new Dictionary<Element, string>();
-            foreach (var (element, _) in Visible(root, true))
-                if (element.GetType().Assembly != typeof(Element).Assembly)
+            // Only the app's own XAML classes hold x:Name fields; Xamarin.Forms' classes are passed over.
+            foreach (var (element, _) in Visible(root, true).Where(x => x.Element.GetType().Assembly != typeof(Element).Assembly))
                 foreach (var field in element.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (typeof(Element).IsAssignableFrom(field.FieldType) && field.GetValue(element) is Element named && !names.ContainsKey(named))
                         names[named] = field.Name;
