@@ -575,7 +575,11 @@ namespace Phone
                     return enabled && Click(button);
                 if (element is View view && view.GetType().Name == "CVButton"
                     && (named || string.Equals(view.GetType().GetProperty("Text").GetValue(view) as string, name, StringComparison.OrdinalIgnoreCase)))
-                    return enabled && Click(Visible(view, true, true).Select(x => x.Element).OfType<Button>().LastOrDefault());
+                {
+                    // The button's own Button is blocked for a moment after each tap; a tap then waits.
+                    var inner = Visible(view, true, true).LastOrDefault(x => x.Element is Button);
+                    return enabled && inner.Enabled && Click((Button)inner.Element);
+                }
                 if (element is Label label && (named || string.Equals(label.Text?.Trim(), name, StringComparison.OrdinalIgnoreCase)))
                 {
                     var tap = label.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
