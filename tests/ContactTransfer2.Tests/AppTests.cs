@@ -71,7 +71,7 @@ namespace ContactTransfer2.Tests
         [Fact]
         public void Help_ShowsTheScreensHelp_AndIsHiddenWhereThereIsNone()
         {
-            using var phone = new PhoneHost();
+            using var phone = new PhoneHost(prepare: ContactTests.Book);
             phone.Run("tap btnHelp");
             phone.Shows("ALERT Welcome to Direct Transfer: This is first page of the app to start a transfer.");
             phone.Run("answer Ok", "tap CONTACTS", "tap btnHelp");
@@ -79,6 +79,10 @@ namespace ContactTransfer2.Tests
             phone.Run("answer Ok", "tap SEND");
             phone.Shows("Please allow this app to access your contacts");
             Assert.DoesNotContain("[btnHelp]", phone.Screen);
+            phone.Run("tap Back");
+            ContactTests.PickFourAndGoToSendMethod(phone);
+            phone.Run("tap btnHelp");
+            phone.Shows("ALERT Select Sending Method: You can Send contacts in two ways:");
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace ContactTransfer2.Tests
         /// <summary>
         /// Contacts, Send, the permission, four contacts picked, Next, the limitation screen, Next.
         /// </summary>
-        static void PickFourAndGoToSendMethod(PhoneHost phone)
+        internal static void PickFourAndGoToSendMethod(PhoneHost phone)
         {
             phone.Run("tap CONTACTS", "tap SEND");
             phone.Shows("Please allow this app to access your contacts");

@@ -152,7 +152,7 @@ namespace ContactTransfer2.Tests
 
             File.WriteAllText(Path.Combine(phone.Folder, "network"), "cellular");
             phone.Run("tap Next");
-            phone.Shows("You are not on WiFi");
+            phone.Shows("You are not on WiFi\nFile transfers may consume all of your data limit!");
             phone.Run("tap Next", "tap VIDEOS", "tap RECEIVE", "type txtRefNum 000000", "tap RECEIVE");
             phone.Shows("ALERT Invalid number: Invalid number or not a file transfer");
         }
