@@ -349,7 +349,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// What the Android head's push receiver does: StartUpload starts the upload of the current job.
+        /// What the Android head's push receiver does: StartUpload starts the upload of the current job,
+        /// and is dropped when the app holds none (it was started again since the job was made).
         /// </summary>
         void PollPushes()
         {
@@ -360,7 +361,11 @@ namespace Phone
                 {
                     var pushes = JsonConvert.DeserializeObject<List<string>>(client.GetStringAsync("push/" + PushToken).Result);
                     foreach (var push in pushes.Where(x => x == "StartUpload"))
-                        Post(() => AmazonS3Utils.UploadJob());
+                        Post(() =>
+                        {
+                            if (ContactTransfer2.ViewModels.BaseVM.Statics.CurrentJob != null)
+                                AmazonS3Utils.UploadJob();
+                        });
                 }
                 catch (Exception)
                 {
