@@ -97,7 +97,10 @@ app.MapPost("/emails", (SendEmailData email) =>
         text.Append(Encoding.UTF8.GetString(Convert.FromBase64String(attachment.BodyBase64 ?? "")));
     }
     var name = $"{DateTime.Now:yyyyMMdd-HHmmss-fff}-{string.Concat(email.ToEmail.Split(Path.GetInvalidFileNameChars()))}.eml";
-    File.WriteAllText(Path.Combine(outbox, name), text.ToString());
+    // Written under another name and then moved, so a reader of the outbox finds only whole messages.
+    var part = Path.Combine(outbox, "." + Guid.NewGuid().ToString("N"));
+    File.WriteAllText(part, text.ToString());
+    File.Move(part, Path.Combine(outbox, name));
     return true;
 });
 
