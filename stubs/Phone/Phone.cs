@@ -551,6 +551,17 @@ namespace Phone
         }
 
         /// <summary>
+        /// Waits (up to WaitSeconds) until the main thread has nothing queued and the screen has been
+        /// still for a moment, so that what the last command started is done before anything is read.
+        /// </summary>
+        public void Settle()
+        {
+            var until = DateTime.Now.AddSeconds(WaitSeconds);
+            while ((DateTime.Now - _changed < TimeSpan.FromMilliseconds(500) || Invoke(() => _queue.Count) > 0) && DateTime.Now < until)
+                Thread.Sleep(100);
+        }
+
+        /// <summary>
         /// Waits until the screen shows the text; Screen is then up to date.
         /// </summary>
         public bool WaitFor(string text, int seconds)

@@ -54,18 +54,23 @@ namespace ContactTransfer2.Tests
 
         public List<string> Events => ((List<string>)_phone.Events).ToList();
 
+        /// <summary>
+        /// Runs the commands, then waits until the phone has settled, so a check reads what they did.
+        /// </summary>
         public void Run(params string[] commands)
         {
             foreach (var command in commands)
                 _phone.Run(command);
+            _phone.Settle();
         }
 
         /// <summary>
-        /// Waits until the screen shows the text, and fails with the screen when it does not.
+        /// Waits until the screen shows the text and the phone has settled, and fails with the screen when it does not show it.
         /// </summary>
         public void Shows(string text, int seconds = 40)
         {
             Assert.True((bool)_phone.WaitFor(text, seconds), $"the phone does not show \"{text}\":\n{Screen}");
+            _phone.Settle();
         }
 
         /// <summary>
