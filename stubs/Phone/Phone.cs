@@ -378,6 +378,11 @@ namespace Phone
         #region the screen
         DateTime _changed = DateTime.Now;
 
+        /// <summary>
+        /// Whether the screen has been still for a moment, as a user reads it before acting.
+        /// </summary>
+        bool Still => DateTime.Now - _changed >= TimeSpan.FromMilliseconds(500);
+
         Page TopPage => _navigation.Modals.LastOrDefault() ?? _app?.MainPage;
 
         void Refresh()
@@ -542,7 +547,7 @@ namespace Phone
         {
             var until = DateTime.Now.AddSeconds(WaitSeconds);
             // Like a user, it reads the screen before acting: it acts once the screen has been still for a moment.
-            while (DateTime.Now - _changed < TimeSpan.FromMilliseconds(500) || !Invoke(action))
+            while (!Still || !Invoke(action))
             {
                 if (DateTime.Now > until)
                     throw new InvalidOperationException(failure + "\n" + Screen);
@@ -557,7 +562,7 @@ namespace Phone
         public void Settle()
         {
             var until = DateTime.Now.AddSeconds(WaitSeconds);
-            while ((DateTime.Now - _changed < TimeSpan.FromMilliseconds(500) || Invoke(() => _queue.Count) > 0) && DateTime.Now < until)
+            while ((!Still || Invoke(() => _queue.Count) > 0) && DateTime.Now < until)
                 Thread.Sleep(100);
         }
 
