@@ -323,15 +323,15 @@ namespace Phone
         }
 
         /// <summary>
-        /// The photo picker: the photos or videos in Pictures/, all selected at first.
+        /// The photo picker: the photos or videos in Pictures/ and its folders (a gallery's albums), all selected at first.
         /// </summary>
         public Task<List<ContactTransfer2.Models.File>> PickFiles(Constants.FileType type)
         {
             string[] extensions = type == Constants.FileType.Photo ? new[] { ".jpg", ".jpeg", ".png", ".gif", ".heic", ".webp" }
                 : type == Constants.FileType.Video ? new[] { ".mp4", ".mov", ".3gp", ".mkv", ".webm" } : null;
-            var files = Directory.GetFiles(PathOf("Pictures")).OrderBy(x => x)
+            var files = Directory.GetFiles(PathOf("Pictures"), "*", SearchOption.AllDirectories).OrderBy(x => x)
                 .Where(x => extensions == null || extensions.Contains(Path.GetExtension(x).ToLowerInvariant())).ToList();
-            var rows = files.Select(x => (Path.GetFileName(x), true)).ToList();
+            var rows = files.Select(x => (Path.GetRelativePath(PathOf("Pictures"), x), true)).ToList();
             var picked = new TaskCompletionSource<List<ContactTransfer2.Models.File>>();
             ShowDialog($"PICKER {type}s", new[] { "Done", "Cancel" }, answer => picked.SetResult(answer != "Done" ? new List<ContactTransfer2.Models.File>()
                 : files.Where((x, i) => rows[i].Item2).Select(x => new ContactTransfer2.Models.File { Path = x, Size = new FileInfo(x).Length, Type = type.ToString() }).ToList()), rows);
