@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Amazon.S3;
+using Amazon.S3.Model;
+using ContactTransfer2.Helpers.Utils;
 using Xunit;
 
 namespace ContactTransfer2.Tests
@@ -64,6 +68,35 @@ namespace ContactTransfer2.Tests
 
             receiver.Run("tap Next");
             receiver.Shows("Privacy Policy");
+        }
+
+        [Fact]
+        public void SendAndReceiveFiles_TwoPhotosOfOneNameFromTwoAlbums_BothArrive()
+        {
+            using var sender = new PhoneHost(prepare: folder =>
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "Pictures", "Camera"));
+                File.WriteAllBytes(Path.Combine(folder, "Pictures", "a.jpg"), new byte[] { 1, 2 });
+                File.WriteAllBytes(Path.Combine(folder, "Pictures", "Camera", "a.jpg"), new byte[] { 3, 4 });
+            });
+            sender.Run("tap FILES", "tap Next", "answer Allow", "tap PHOTOS", "tap SEND", "tap SELECT PHOTOS", "answer Done", "tap Next", "tap Next", "answer No");
+            var reference = Reference(sender);
+
+            using var receiver = new PhoneHost();
+            StartReceiving(receiver, reference);
+            sender.Shows("Sending 2 files, finished 2 files", 60);
+            receiver.Shows("Receiving 2 files, finished 2 files", 60);
+            Assert.Equal(new[] { "12", "34" }, Directory.GetFiles(Path.Combine(receiver.Folder, "Received")).Select(x => string.Concat(File.ReadAllBytes(x))).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void FilesList_ReadsEveryPageOfAFolder()
+        {
+            var folder = Guid.NewGuid().ToString();
+            using (var s3 = new AmazonS3Client(AmazonS3Utils.Credentials(), Amazon.RegionEndpoint.USWest2))
+                foreach (var keys in Enumerable.Range(0, 1001).Chunk(50))
+                    Task.WaitAll(keys.Select(i => s3.PutObjectAsync(new PutObjectRequest { BucketName = "tc2photos", Key = $"{folder}/{i}.jpg", ContentBody = "x" })).ToArray());
+            Assert.Equal(1001, AmazonS3Utils.GetFilesListAsync(folder).Result.Count);
         }
 
         /// <summary>

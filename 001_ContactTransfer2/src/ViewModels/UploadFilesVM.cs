@@ -89,6 +89,7 @@ namespace ContactTransfer2.ViewModels
                             },
                             SenderVM = SenderVM,
                         };
+                        MessagingCenter.Unsubscribe<S3JobData>(this, MSGS.UploadFinished.ToString());
                         _mainVM.GotoViewModel(limitationVM);
                         return;
                     } else
@@ -118,11 +119,11 @@ namespace ContactTransfer2.ViewModels
             };
 
             // Polls every second; returning false stops the timer once the uploaded count reaches
-            // the file count. A failure in the byte text is only reported, so the progress bar
-            // still updates.
+            // the file count or this screen was left. A failure in the byte text is only
+            // reported, so the progress bar still updates.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                if (BaseVM.Statics.NoOfFilesUploaded < BaseVM.Statics.Files.Count)
+                if (_mainVM.CurrentViewVM == this && BaseVM.Statics.NoOfFilesUploaded < BaseVM.Statics.Files.Count)
                 {
                     try
                     {
@@ -146,15 +147,15 @@ namespace ContactTransfer2.ViewModels
 
             var photoUtils = DependencyService.Get<IPhotoUtils>();
 
-            // A new folder per job keeps server paths separate between jobs; files that share a
-            // name within one job map to the same server path.
+            // A new folder per job keeps server paths separate between jobs; within a job, a file
+            // whose name an earlier file already has gets its index in front of the name.
             string folder = Guid.NewGuid().ToString();
             if (!Recover)
             {
-                var files = BaseVM.Statics.Files.Select(x => new S3JobFileData()
+                var files = BaseVM.Statics.Files.Select((x, i) => new S3JobFileData()
                 {
                     DeviceFullPath = x.File.Path,
-                    ServerFulldPath = folder.ToString() + "/" + Path.GetFileName(x.File.Path),
+                    ServerFulldPath = folder.ToString() + "/" + (BaseVM.Statics.Files.Take(i).Any(y => Path.GetFileName(y.File.Path) == Path.GetFileName(x.File.Path)) ? i + "_" : "") + Path.GetFileName(x.File.Path),
                     Done = false,
                     Size = x.File.Size,
                     UID = Guid.NewGuid().ToString(),
@@ -182,6 +183,7 @@ namespace ContactTransfer2.ViewModels
                     BaseVM.Statics.CurrentJob = await CVDataClient.InserBinaryS3JobAsync(job);
                     if (BaseVM.Statics.CurrentJob == null)
                     {
+                        MessagingCenter.Unsubscribe<S3JobData>(this, MSGS.UploadFinished.ToString());
                         _mainVM.GotoViewModel(new HomeVM());
                         return;
                     }

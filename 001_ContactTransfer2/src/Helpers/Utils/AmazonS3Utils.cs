@@ -54,9 +54,16 @@ namespace ContactTransfer2.Helpers.Utils
                     BucketName = Constants.BucketName
                 };
                 var result = await s3Client.ListObjectsAsync(request);
-                // ListObjects returns at most one page of keys, so a larger folder is only partly
-                // seen.
-                return result?.S3Objects;
+                var objects = result.S3Objects;
+                // ListObjects returns one page of keys at a time; each next page starts after the
+                // last key listed.
+                while (result.IsTruncated)
+                {
+                    request.Marker = result.NextMarker ?? objects.Last().Key;
+                    result = await s3Client.ListObjectsAsync(request);
+                    objects.AddRange(result.S3Objects);
+                }
+                return objects;
             }
         }
 
@@ -167,8 +174,9 @@ namespace ContactTransfer2.Helpers.Utils
             Utilities.Log($"Sending File Tasks={Tasks.Count} done={done} BaseVM.Statics.CurrentJob.Files.Count={BaseVM.Statics.CurrentJob.Files.Count}");
 
             var job = BaseVM.Statics.CurrentJob;
-            // Finishing requires exactly one successful task per job file; if two job files share
-            // a file name they map to the same key, and this count is never reached.
+            // Each file goes to the server path of its job file, which no other file of the job has.
+            string KeyOf(FileVM file) => job.Files.First(x => x.DeviceFullPath == file.File.Path).ServerFulldPath;
+            // Finishing requires exactly one successful task per job file.
             if (done == BaseVM.Statics.CurrentJob.Files.Count)
             {
                 _done = true;
@@ -191,7 +199,7 @@ namespace ContactTransfer2.Helpers.Utils
                 // A file is considered pending while no task holds its bucket key, so each key has
                 // at most one task in the list at a time.
                 var newTasks = BaseVM.Statics.Files.Where(x =>
-                                 !Tasks.Any(y => y.Key == job.Folder + "/" + Path.GetFileName(x.File.Path)))
+                                 !Tasks.Any(y => y.Key == KeyOf(x)))
                              .Take(Constants.MaxActiveTransferTasks - activeTasksNo)
                              .Select(p =>
                 {
@@ -208,7 +216,7 @@ namespace ContactTransfer2.Helpers.Utils
                                 var req = new TransferUtilityUploadRequest()
                                 {
                                     FilePath = p.File.Path,
-                                    Key = job.Folder + "/" + Path.GetFileName(p.File.Path),
+                                    Key = KeyOf(p),
                                     BucketName = Constants.BucketName,
                                 };
                                 req.UploadProgressEvent +=
@@ -232,23 +240,24 @@ namespace ContactTransfer2.Helpers.Utils
                         catch (Exception e)
                         {
                             Utilities.Log("Exception in task: " + e.ToString());
-                            var t = Tasks.FirstOrDefault(x => x.Key == job.Folder + "/" + Path.GetFileName(p.File.Path));
+                            var t = Tasks.FirstOrDefault(x => x.Key == KeyOf(p));
                             Utilities.Log("File " + Path.GetFileName(p.File.Path) + " failed need to requeue");
                             if (t != null) t.Done = null;
                         }
 
                     });
                     Utilities.Log($"starting {p.File.Path}");
-                    task.Start();
                     return new WorkerTask
                     {
                         worker = task,
                         Done = false,
-                        Key = job.Folder + "/" + Path.GetFileName(p.File.Path)
+                        Key = KeyOf(p)
                     };
                 }).ToList();
                 Utilities.Log($"{newTasks.Count} tasks were added");
                 Tasks.AddRange(newTasks);
+                // Started once they are in Tasks, so a task that ends at once still finds its entry.
+                newTasks.ForEach(x => x.worker.Start());
             }
         }
         /// <summary>
@@ -299,10 +308,10 @@ namespace ContactTransfer2.Helpers.Utils
                                 Processed = 0
                             }).ToList().ForEach(x =>
                             {
-                                // On iOS the save path is built from ServerFulldPath under app
-                                // data, and elsewhere from DeviceFullPath under the gallery, so
-                                // that it matches the path that Receive writes to.
-                                string SavePath = Device.RuntimePlatform == "iOS" ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), x.File.ServerFulldPath.GetLastPathItem()) : GalleryPath + x.File.DeviceFullPath.GetLastPathItem();
+                                // The save path is built from ServerFulldPath, under app data on
+                                // iOS and under the gallery elsewhere, so that it matches the path
+                                // that Receive writes to.
+                                string SavePath = Device.RuntimePlatform == "iOS" ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), x.File.ServerFulldPath.GetLastPathItem()) : GalleryPath + x.File.ServerFulldPath.GetLastPathItem();
 
                                 ProgressDictionary.Add(SavePath, x);
                                 TotalBytesToProcess += x.Size;
@@ -345,15 +354,15 @@ namespace ContactTransfer2.Helpers.Utils
                 Tasks.Where(x => !x.Done.HasValue).ToList().ForEach(x => { Tasks.Remove(x); });
 
                 var response = await GetFilesListAsync(BaseVM.Statics.CurrentJob.Folder);
-                // A listing that is equal to or larger than the previous one counts as a poll with
-                // nothing new, so a growing folder still advances the give-up counter.
-                if (response.Count >= lastCount)
+                // A listing that is no larger than the previous one counts as a poll with nothing
+                // new; a growing folder resets the give-up counter.
+                if (response.Count <= lastCount)
                 {
                     noFileCounter++;
                     try { Utilities.Log("No files since " + (noFileCounter * 10).Seconds().Humanize(1)); } catch { }
-                    // Gives up once 180 consecutive ten-second polls pass without a decrease in
-                    // the listed count, which is 180 × 10 s = 30 minutes of polling; the counter
-                    // only resets when the listing shrinks below the last count.
+                    // Gives up once 180 consecutive ten-second polls pass without the listed count
+                    // growing, which is 180 × 10 s = 30 minutes of polling; the counter resets
+                    // when the listing grows past the last count.
                     if (noFileCounter > 180) { _done = true; if (sharedS3Client != null) { sharedS3Client.Dispose(); sharedS3Client = null; } Utilities.Log("Abort Receive! exceeded 1 hour"); return; }
 
                 }
@@ -364,6 +373,13 @@ namespace ContactTransfer2.Helpers.Utils
 
                 }
 
+                // In optimized mode a file that is already on the device counts as received.
+                if (Constants.OptimizedMode)
+                {
+                    response.Where(x => !Tasks.Any(y => y.Key == x.Key) && System.IO.File.Exists(GalleryPath + x.Key.GetLastPathItem())).ToList()
+                        .ForEach(x => Tasks.Add(new WorkerTask { Done = true, Key = x.Key }));
+                    BaseVM.Statics.NoOfFilesReceived = Tasks.Where(x => x.Done == true).Count();
+                }
                 var newTasks = response
                 .Where(x => !Tasks.Any(y => y.Key == x.Key))
                 .Where(x => Constants.OptimizedMode ? !System.IO.File.Exists(GalleryPath + x.Key.GetLastPathItem()) : true)
@@ -387,13 +403,13 @@ namespace ContactTransfer2.Helpers.Utils
                 newTasks.ForEach(x =>
                 {
                     var task = new Task(async () => { await Receive(x); });
-                    task.Start();
                     Tasks.Add(new WorkerTask
                     {
                         Done = false,
                         Key = x.Key,
                         worker = task
                     });
+                    task.Start();
                 });
             }
             catch (Exception e)
@@ -484,9 +500,6 @@ namespace ContactTransfer2.Helpers.Utils
                 }
                 catch { }
             }
-            // This runs after every download, whether it succeeded or failed, and clears a finish
-            // flag that TryReceive may already have set.
-            _done = false;
         }
 
         private static void Response_WriteObjectProgressEvent(object sender, WriteObjectProgressArgs e)
