@@ -83,6 +83,9 @@ app.MapPost("/jobs/{id:int}/cancel", (int id) =>
 
 app.MapPost("/emails", (SendEmailData email) =>
 {
+    // Like a mail service, it refuses a recipient that is not an e-mail address.
+    if (!System.Net.Mail.MailAddress.TryCreate(email.ToEmail, out _))
+        return Results.BadRequest();
     Directory.CreateDirectory(outbox);
     var text = new StringBuilder();
     text.AppendLine($"From: {email.FromDisplayName} <{email.FromEmail}>");
@@ -101,7 +104,7 @@ app.MapPost("/emails", (SendEmailData email) =>
     var part = Path.Combine(outbox, "." + Guid.NewGuid().ToString("N"));
     File.WriteAllText(part, text.ToString());
     File.Move(part, Path.Combine(outbox, name));
-    return true;
+    return Results.Ok(true);
 });
 
 app.MapGet("/push/{token}", (string token) =>

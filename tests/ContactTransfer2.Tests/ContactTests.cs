@@ -77,6 +77,9 @@ namespace ContactTransfer2.Tests
             phone.Run("tap SEND VIA EMAIL", "tap SEND");
             phone.Shows("ALERT Email cannot be empty!");
             phone.Run("answer Ok");
+            // The mail service refuses an address that is not one, and the app says no success.
+            phone.Run("type txtEmail friend", "tap SEND");
+            Assert.DoesNotContain("Sent to email", phone.Screen);
 
             var address = Guid.NewGuid().ToString("N") + "@example.org";
             phone.Run("type txtEmail " + address, "tap SEND");
@@ -139,6 +142,14 @@ namespace ContactTransfer2.Tests
             phone.Shows("2: <checked> Bob +1 555 0102");
             phone.Run("pick 2");
             phone.Shows("2: <empty-circle> Bob +1 555 0102");
+        }
+
+        [Fact]
+        public void PhonesList_ShowsNothingWhenItsBindingContextIsCleared()
+        {
+            var view = new ContactTransfer2.Views.Components.PhonesListView { BindingContext = new ContactTransfer2.ViewModels.ContactVM { Contact = new Contact { First = "Anna" } } };
+            view.BindingContext = null;
+            Assert.Empty(((Xamarin.Forms.Grid)view.Content).Children);
         }
 
         [Fact]

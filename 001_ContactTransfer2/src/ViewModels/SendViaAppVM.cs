@@ -88,9 +88,10 @@ namespace ContactTransfer2.ViewModels
 			}
 			catch (Exception ex)
             {
-                // Failures are only logged. Busy is still cleared below, and the sent grid remains
-                // hidden.
+                // Failures are logged and shown. Busy is still cleared below, and the sent grid
+                // remains hidden.
                 Crashes.TrackError(ex, Utilities.ErrorInfo());
+                await Utilities.ShowMessageAsync(AppRes.v1ThisMobileisnotconnectedtotheinternet, AppRes.v1NotConnected, AppRes.v1Ok);
             }
             Busy = false;
 

@@ -50,7 +50,7 @@ namespace ContactTransfer2.ViewModels
 			// The vCard text is UTF-8 encoded and then Base64 encoded, because the attachment body
 			// travels as Base64.
 			var enc = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(vcards));
-			var att = new AttachmentData() { FileName = "Contacts.vcf", MIMEType = "vcf", BodyBase64 = enc };
+			var att = new AttachmentData() { FileName = "Contacts.vcf", MIMEType = "text/vcard", BodyBase64 = enc };
 			var emailData = new SendEmailData()
 			{
 				Attachments = new[] { att },
@@ -64,17 +64,17 @@ namespace ContactTransfer2.ViewModels
 
 			try
 			{
-				CVDataClient.SendEmailAsync(emailData);
+				await CVDataClient.SendEmailAsync(emailData);
 				await Utilities.ShowMessageAsync(string.Format(AppRes.v5ContactsSenttoemail, toSend.Count), AppRes.v5Success, AppRes.v1Ok);
 				Utilities.TryShowAds();
 			}
 			catch (Exception ex)
 			{
 				Crashes.TrackError(ex, Utilities.ErrorInfo());
-				CVDataClient.SendEmailAsync(emailData);
+				await CVDataClient.SendEmailAsync(emailData);
 			}
 
-			// Analytics and ViewMeta are recorded whether or not the send above threw.
+			// Analytics and ViewMeta are recorded once the send or its retry went through.
 			var dic = new Dictionary<string, string> 
 			{
 				{"ContactsNo", toSend.Count.ToString() }, 

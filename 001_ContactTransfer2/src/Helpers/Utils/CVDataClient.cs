@@ -45,10 +45,10 @@ namespace ContactTransfer2.Helpers.Utils
             => CallAsync<List<SettingData>>(HttpMethod.Get, "settings?prefix=" + Uri.EscapeDataString(prefix));
 
         /// <summary>
-        /// Stores a file and answers its reference number.
+        /// Stores a file and answers its reference number; throws when it is not stored, which its caller catches.
         /// </summary>
-        public static Task<string> InsertBinaryFileAsync(BinaryFiletransferData data)
-            => CallAsync<string>(HttpMethod.Post, "files", data);
+        public static async Task<string> InsertBinaryFileAsync(BinaryFiletransferData data)
+            => await CallAsync<string>(HttpMethod.Post, "files", data) ?? throw new HttpRequestException("CVData did not store the file");
 
         /// <summary>
         /// The contacts stored under a reference number, unzipped; null when there are none.
@@ -87,7 +87,13 @@ namespace ContactTransfer2.Helpers.Utils
         public static Task<bool> CancelJob(int id)
             => CallAsync<bool>(HttpMethod.Post, $"jobs/{id}/cancel");
 
-        public static Task<bool> SendEmailAsync(SendEmailData email)
-            => CallAsync<bool>(HttpMethod.Post, "emails", email);
+        /// <summary>
+        /// Throws when the server does not take the message, which its caller catches.
+        /// </summary>
+        public static async Task SendEmailAsync(SendEmailData email)
+        {
+            if (!await CallAsync<bool>(HttpMethod.Post, "emails", email))
+                throw new HttpRequestException("CVData did not send the e-mail");
+        }
     }
 }

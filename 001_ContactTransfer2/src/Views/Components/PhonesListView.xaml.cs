@@ -16,8 +16,8 @@ namespace ContactTransfer2.Views.Components {
 
         protected override void OnBindingContextChanged() {
             base.OnBindingContextChanged();
-            // Assumes a ContactVM with a Contact; any other binding context throws.
-            List<ContactItem> phones = ((ContactVM)this.BindingContext).Contact.PhoneNumbers;
+            // A binding context that is not a ContactVM with a Contact, such as null, shows no phones.
+            List<ContactItem> phones = (this.BindingContext as ContactVM)?.Contact?.PhoneNumbers;
             gridPhones.Children.Clear();
             if (phones != null) {
                 phones.ForEach(x => {
