@@ -81,10 +81,12 @@ namespace ContactTransfer2.ViewModels
             mainVM._Page.MainNav.EnableBack(BackBtnEnabled);
             _mainVM = mainVM;
             // A permission message whose code equals AutoNextCode advances as if Next were
-            // pressed; a null AutoNextCode never matches.
+            // pressed; a null AutoNextCode never matches. A screen that was left stops listening.
             MessagingCenter.Subscribe(this, Constants.MSGS.PermissionGranted.ToString(), new Action<Models.PermissionMSG>((Models.PermissionMSG sender) =>
             {
-                if (AutoNextCode != null && sender.Code == AutoNextCode)
+                if (_mainVM.CurrentViewVM != this)
+                    MessagingCenter.Unsubscribe<Models.PermissionMSG>(this, Constants.MSGS.PermissionGranted.ToString());
+                else if (AutoNextCode != null && sender.Code == AutoNextCode)
                 {
                     OnNext(_mainVM);
                 }

@@ -179,11 +179,14 @@ namespace ContactTransfer2.ViewModels
 
                 CurrentViewVM = newViewVM;
                 // The old view is cleared immediately, but the new one is created and added on the
-                // main thread, so for a moment the grid is empty.
+                // main thread, so for a moment the grid is empty; a view model that another call
+                // has replaced by then is not added.
                 _gridCurrentView.Children.Clear();
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (CurrentViewVM != newViewVM)
+                        return;
                     _gridCurrentView.Children.Add(CurrentViewVM.CreateView());
 
                     // Sent after the add so subscribers calling OnInit can rely on the view being

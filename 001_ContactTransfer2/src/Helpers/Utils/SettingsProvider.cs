@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -40,7 +41,7 @@ namespace ContactTransfer2.Helpers.Utils
 
                 if(list == null)
                 {
-                    Thread.Sleep(1000); //Wait a second and try again.
+                    await Task.Delay(1000); //Wait a second and try again.
                     list = await CVDataClient.GetSettingsStartingWith("CT2_");
                 }
 
