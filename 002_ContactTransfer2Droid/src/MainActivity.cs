@@ -84,27 +84,35 @@ namespace ContactTransfer2.Droid
 
         /// <summary>
         /// Runs fire-and-forget from OnCreate, so start-up does not wait for billing. Exceptions
-        /// here are not observed by the caller. The connection stays open only while a deferred
-        /// purchase exists, so the update callback can finalize it later.
+        /// here, such as billing being unavailable, are reported and swallowed. The connection
+        /// stays open only while a deferred purchase exists, so the update callback can finalize
+        /// it later.
         /// </summary>
         public static async void InitIAP()
         {
-            await CrossInAppBilling.Current.ConnectAsync();
-
-            var purchases = await CrossInAppBilling.Current.GetPurchasesAsync(Plugin.InAppBilling.ItemType.InAppPurchase);
-
-            if(purchases != null && purchases.Any(p => p.State == Plugin.InAppBilling.PurchaseState.Deferred))
+            try
             {
-                // The handler is registered only when a deferred purchase was found at start-up.
-                // It finalizes every updated purchase by transaction id.
-                InAppBillingImplementation.OnAndroidPurchasesUpdated = async (billingResult, updatedPurchases) =>
+                await CrossInAppBilling.Current.ConnectAsync();
+
+                var purchases = await CrossInAppBilling.Current.GetPurchasesAsync(Plugin.InAppBilling.ItemType.InAppPurchase);
+
+                if(purchases != null && purchases.Any(p => p.State == Plugin.InAppBilling.PurchaseState.Deferred))
                 {
-                    await CrossInAppBilling.Current.FinalizePurchaseAsync(updatedPurchases.Select(p => p.TransactionIdentifier).ToArray());
-                };
+                    // The handler is registered only when a deferred purchase was found at start-up.
+                    // It finalizes every updated purchase by transaction id.
+                    InAppBillingImplementation.OnAndroidPurchasesUpdated = async (billingResult, updatedPurchases) =>
+                    {
+                        await CrossInAppBilling.Current.FinalizePurchaseAsync(updatedPurchases.Select(p => p.TransactionIdentifier).ToArray());
+                    };
+                }
+                else
+                {
+                    await CrossInAppBilling.Current.DisconnectAsync();
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await CrossInAppBilling.Current.DisconnectAsync();
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }
         }
 
@@ -143,9 +151,8 @@ namespace ContactTransfer2.Droid
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            // Sends one message per permission in the request, each carrying only the request
-            // code, so subscribers can receive duplicates for a single request.
-            for (int i = 0; i < permissions.Length; i++)
+            // Sends one message for the request, carrying only the request code.
+            if (permissions.Length > 0)
             {
                 MessagingCenter.Send(new PermissionMSG { Code = requestCode }, Constants.MSGS.PermissionGranted.ToString());
             }
