@@ -95,7 +95,7 @@ namespace ContactTransfer2.Tests
             var folder = Guid.NewGuid().ToString();
             using (var s3 = new AmazonS3Client(AmazonS3Utils.Credentials(), Amazon.RegionEndpoint.USWest2))
                 foreach (var keys in Enumerable.Range(0, 1001).Chunk(50))
-                    Task.WaitAll(keys.Select(i => s3.PutObjectAsync(new PutObjectRequest { BucketName = "tc2photos", Key = $"{folder}/{i}.jpg", ContentBody = "x" })).ToArray());
+                    Task.WaitAll(keys.Select(i => s3.PutObjectAsync(new PutObjectRequest { BucketName = ContactTransfer2.Helpers.Constants.BucketName, Key = $"{folder}/{i}.jpg", ContentBody = "x" })).ToArray());
             Assert.Equal(1001, AmazonS3Utils.GetFilesListAsync(folder).Result.Count);
         }
 
