@@ -201,7 +201,7 @@ namespace ContactTransfer2.ViewModels
         public IAsyncCommand<Button> ContactsCmd { get; set; }
         public IAsyncCommand<Button> FilesCmd { get; set; }
 
-        private void ResetButtonsLabel()
+        private void ResetButtonsBorder()
         {
             _Page.boxContacts.IsVisible = false;
             _Page.boxFiles.IsVisible = false;
@@ -209,7 +209,7 @@ namespace ContactTransfer2.ViewModels
             _Page.boxFiles2.Color = (Color)App.Singleton?.Resources["ColorBtnBG"];
         }
 
-        private void ResetButtonsBorder()
+        private void ResetButtonsLabel()
         {
             _Page.lblContactsBtn.TextColor = (Color)App.Singleton?.Resources["ColorBtnTxt"];
             _Page.lblFilesBtn.TextColor = (Color)App.Singleton?.Resources["ColorBtnTxt"];
@@ -225,8 +225,8 @@ namespace ContactTransfer2.ViewModels
             if (sender != null) Utilities.PreventButtonClickFor(sender as Button);
             Analytics.TrackEvent("Contacts Button Pressed", Utilities.ErrorInfo());
             // Both tabs are reset first so only the selected one ends up highlighted.
-            ResetButtonsBorder();
             ResetButtonsLabel();
+            ResetButtonsBorder();
             _Page.boxContacts.IsVisible = true;
             _Page.lblContactsBtn.TextColor = (Color)App.Singleton?.Resources["HighLight"];
             _Page.lblContactsBtn.FontAttributes = FontAttributes.Bold;
@@ -238,13 +238,13 @@ namespace ContactTransfer2.ViewModels
             {
                 try
                 {
-                    var app = DependencyService.Get<IContactUtils>();
+                    var contactUtils = DependencyService.Get<IContactUtils>();
 
                     Analytics.TrackEvent("Send Contacts Button Pressed", Utilities.ErrorInfo());
                     // With contacts permission already granted the picker opens directly;
                     // otherwise an explanation screen requests permission and only moves on once
                     // the check passes.
-                    if (app.CheckPermissions(0))
+                    if (contactUtils.CheckPermissions(0))
                     {
 
                         GotoViewModel(new PickContactsVM { SenderVM = vm });
@@ -374,8 +374,8 @@ namespace ContactTransfer2.ViewModels
         {
             if (sender != null) Utilities.PreventButtonClickFor(sender as Button);
             Analytics.TrackEvent("Files Button Pressed", Utilities.ErrorInfo());
-            ResetButtonsBorder();
             ResetButtonsLabel();
+            ResetButtonsBorder();
             _Page.boxFiles.IsVisible = true;
             _Page.lblFilesBtn.TextColor = (Color)App.Singleton?.Resources["HighLight"];
             _Page.lblFilesBtn.FontAttributes = FontAttributes.Bold;
