@@ -38,8 +38,7 @@ namespace ContactTransfer2.ViewModels
             // null, which counts as not rated.
             if (TryRate && SettingsProvider.CollectReviews && await SecureStorage.GetAsync(Constants.SS.Rated.ToString()) != "true")
             {
-                var c = await Utilities.ShowQuestionMessageAsync(AppRes.v3DoYouLikeThisApp, AppRes.v3UserFeedback, AppRes.v3Yes, AppRes.v3No);
-                if (c)
+                if (await Utilities.ShowQuestionMessageAsync(AppRes.v3DoYouLikeThisApp, AppRes.v3UserFeedback, AppRes.v3Yes, AppRes.v3No))
                 {
                     // Uses the page stored by OnInit, so OnInit must run before OnNext.
                     await _mainVM._Page.Navigation.PushModalAsync(new RateUsVM().GetView());

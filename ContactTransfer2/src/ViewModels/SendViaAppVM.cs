@@ -61,15 +61,14 @@ namespace ContactTransfer2.ViewModels
                 List<ContactVM> toSend = Statics.ContactsList.Where(x => x.Selected).ToList();
                 // The selected ContactVM objects are serialized as JSON and zipped, and the result
                 // is uploaded as Contacts.Json.
-                var vcardsString = JsonConvert.SerializeObject(toSend);
-                var reference = await CVDataClient.InsertBinaryFileAsync(new BinaryFiletransferData()
+                var contactsJson = JsonConvert.SerializeObject(toSend);
+                ReferenceNumber = await CVDataClient.InsertBinaryFileAsync(new BinaryFiletransferData()
                 {
-					File = Zipper.Zip(vcardsString),
+					File = Zipper.Zip(contactsJson),
 					FileName = "Contacts.Json",
 					TimeAdded=  DateTime.Now
 				});
 
-                ReferenceNumber = reference;
                 // Set only after the upload returns. If it throws, sent stays false, so another
                 // attempt uploads again.
                 sent = true;

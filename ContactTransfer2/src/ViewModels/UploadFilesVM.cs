@@ -135,7 +135,7 @@ namespace ContactTransfer2.ViewModels
                     }
                     // Guards the division so that no ratio is set before the total is known.
                     if (AmazonS3Utils.TotalBytesToProcess > 0)
-                    _view.Progress.Progress = (double)AmazonS3Utils.TotalBytesProcessed / (double)AmazonS3Utils.TotalBytesToProcess;
+                    _view.Progress.Progress = (double)AmazonS3Utils.TotalBytesProcessed / AmazonS3Utils.TotalBytesToProcess;
                     return true;
                 }
                 else
@@ -155,7 +155,7 @@ namespace ContactTransfer2.ViewModels
                 var files = BaseVM.Statics.Files.Select((x, i) => new S3JobFileData()
                 {
                     DeviceFullPath = x.File.Path,
-                    ServerFulldPath = folder.ToString() + "/" + (BaseVM.Statics.Files.Take(i).Any(y => Path.GetFileName(y.File.Path) == Path.GetFileName(x.File.Path)) ? i + "_" : "") + Path.GetFileName(x.File.Path),
+                    ServerFulldPath = folder + "/" + (BaseVM.Statics.Files.Take(i).Any(y => Path.GetFileName(y.File.Path) == Path.GetFileName(x.File.Path)) ? i + "_" : "") + Path.GetFileName(x.File.Path),
                     Done = false,
                     Size = x.File.Size,
                     UID = Guid.NewGuid().ToString(),

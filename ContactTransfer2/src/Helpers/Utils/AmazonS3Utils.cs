@@ -228,7 +228,7 @@ namespace ContactTransfer2.Helpers.Utils
                                 // from the flags rather than incremented, so a retried file is not
                                 // counted twice.
                                 p.Uploaded = true;
-                                Utilities.Log($"task to send {p.File.Path.ToString()} size {p.File.Size} Finished successfully");
+                                Utilities.Log($"task to send {p.File.Path} size {p.File.Size} Finished successfully");
 
                                 var t = Tasks.FirstOrDefault(x => x.Key == req.Key);
                                 if (t != null) t.Done = true;
@@ -316,8 +316,7 @@ namespace ContactTransfer2.Helpers.Utils
                                 ProgressDictionary.Add(SavePath, x);
                                 TotalBytesToProcess += x.Size;
                             });
-            var s3Files = BaseVM.Statics.CurrentJob.Files;
-            RemainingFiles = s3Files.Count;
+            RemainingFiles = BaseVM.Statics.CurrentJob.Files.Count;
             Utilities.Log($"Start Receive {RemainingFiles} Files");
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
             {
@@ -423,10 +422,9 @@ namespace ContactTransfer2.Helpers.Utils
             string name = "";
             try
             {
-                var bucketName = "tc2photos";
                 var request = new GetObjectRequest()
                 {
-                    BucketName = bucketName ?? "",
+                    BucketName = Constants.BucketName,
                     Key = obj.Key
                 };
                 Utilities.Log("Receiving " + obj.Key);
@@ -440,7 +438,7 @@ namespace ContactTransfer2.Helpers.Utils
                         (Response_WriteObjectProgressEvent);
                     name = response.Key.GetLastPathItem();
 
-                    var pu = DependencyService.Get<IPhotoUtils>();
+                    var photoUtils = DependencyService.Get<IPhotoUtils>();
 
                     // Deletes an existing copy first so that the download below, which passes
                     // append false, writes the file fresh.
@@ -458,7 +456,7 @@ namespace ContactTransfer2.Helpers.Utils
                         await response.WriteResponseStreamToFileAsync(fileName, false, CancellationToken.None);
                         using (Stream photoStream = new FileStream(fileName, FileMode.Open))
                         {
-                            pu.SavePhotoStream(photoStream, (Constants.FileType)BaseVM.Statics.CurrentJob.FileType.Value, name);
+                            photoUtils.SavePhotoStream(photoStream, (Constants.FileType)BaseVM.Statics.CurrentJob.FileType.Value, name);
                             photoStream.Close();
                         }
                         File.Delete(fileName);
@@ -471,10 +469,10 @@ namespace ContactTransfer2.Helpers.Utils
                         switch ((Constants.FileType)BaseVM.Statics.CurrentJob.FileType.Value)
                         {
                             case Constants.FileType.Photo:
-                                pu.SavePhoto(GalleryPath + name, name);
+                                photoUtils.SavePhoto(GalleryPath + name, name);
                                 break;
                             case Constants.FileType.Video:
-                                pu.SaveVideo(GalleryPath + name, name);
+                                photoUtils.SaveVideo(GalleryPath + name, name);
                                 break;
                         }
 
