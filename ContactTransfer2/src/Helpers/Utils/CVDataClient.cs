@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 namespace ContactTransfer2.Helpers.Utils
 {
     /// <summary>
-    /// Client of the maker's CVData server. A failed call answers null (or false), which the callers test for.
+    /// Client of the maker's CVData server. A failed call answers null (or false), which the callers test for; the two that say so throw instead.
     /// </summary>
     public static class CVDataClient
     {
